@@ -75,6 +75,28 @@ namespace TeltaTro.MiPro.MIGGAClient.Tests
         }
 
         [Fact]
+        public void SignsInWithAnEncryptedPassword()
+        {
+            var serverInfo = new ManagedServerInfo
+            {
+                ServerUri = StartServer("alice", "geo-pass"),
+                AccountId = "alice",
+                IsPasswordEncrypted = true,
+                AccountPassword = "3303CA7C78E5931054D41BB3BECE1398B3B6C430397199B2C7E3D137734985A1"
+            };
+
+            Assert.Equal("1", Assert.Single(client.Geocode(serverInfo, Addresses(), new ManagedGeocodeConstraints())).InputKeyValue);
+        }
+
+        [Fact]
+        public void WrongPasswordGivesNull()
+        {
+            var serverInfo = new ManagedServerInfo { ServerUri = StartServer("alice", "geo-pass"), AccountId = "alice", AccountPassword = "wrong" };
+
+            Assert.Null(client.Geocode(serverInfo, Addresses(), new ManagedGeocodeConstraints()));
+        }
+
+        [Fact]
         public void SchemeOtherThanHttpThrowsFromCapabilities()
         {
             var supportedGeocodeTypes = new Dictionary<int, bool>();
