@@ -17,19 +17,19 @@ public static class Program
     // dotnet run -- <prefix> [account password] [addresses.csv] [capabilities.json]
     public static void Main(string[] args)
     {
-        string File(string extension) => args.FirstOrDefault(a => a.EndsWith(extension)) ?? Path.Combine(AppContext.BaseDirectory, extension == ".csv" ? "addresses.csv" : "capabilities.json");
+        string DataFile(string extension) => args.FirstOrDefault(a => a.EndsWith(extension)) ?? Path.Combine(AppContext.BaseDirectory, extension == ".csv" ? "addresses.csv" : "capabilities.json");
         var account = args.Skip(1).Where(a => !a.EndsWith(".csv") && !a.EndsWith(".json")).ToArray();
-        Start(args[0], account.FirstOrDefault(), account.Skip(1).FirstOrDefault(), File(".csv"), File(".json"));
+        Start(args[0], account.FirstOrDefault(), account.Skip(1).FirstOrDefault(), DataFile(".csv"), DataFile(".json"));
         Console.WriteLine("Listening on " + args[0]);
         Thread.Sleep(Timeout.Infinite);
     }
 
     public static HttpListener Start(string prefix, string account, string password, string addressesPath, string capabilitiesPath)
     {
-        var lines = System.IO.File.ReadAllLines(addressesPath).Where(l => l.Trim().Length > 0).ToList();
+        var lines = File.ReadAllLines(addressesPath).Where(l => l.Trim().Length > 0).ToList();
         var header = lines[0].Split(',');
         var rows = lines.Skip(1).Select(l => header.Zip(l.Split(',')).ToDictionary(p => p.First, p => p.Second)).ToList();
-        var capabilities = System.IO.File.ReadAllBytes(capabilitiesPath);
+        var capabilities = File.ReadAllBytes(capabilitiesPath);
         var credentials = account == null ? null : "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(account + ":" + password));
         var listener = new HttpListener();
         listener.Prefixes.Add(prefix);
