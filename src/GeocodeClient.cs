@@ -526,7 +526,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                     supportedGeocodeTypes.Add((int)GeocodeTypes.STANDARDIZE_ONLY, false);
                     supportedGeocodeTypes.Add((int)GeocodeTypes.BROWSE, false);
 
-                    foreach (var supportedOperation in geocodeCapabilities.SupportedOperations.TakeWhile(x => x.Name == "geocode"))
+                    foreach (var supportedOperation in geocodeCapabilities.SupportedOperations.Where(x => x.Name == "geocode"))
                     {
                         foreach (var supportedCountry in supportedOperation.SupportLevels)
                         {
