@@ -562,7 +562,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                                 }
 
                                 geocodeCapabilitiesObj.AllowedGeocodeTypes = new List<string>();
-                                foreach (var supportedGeocodeInput in supportedOperation.OptionalInputs.TakeWhile(y => y.Name == "type"))
+                                foreach (var supportedGeocodeInput in supportedOperation.OptionalInputs.Where(y => y.Name == "type"))
                                 {
                                     foreach (var geocodeCapability in supportedGeocodeInput.AllowedValuesWithDescriptions)
                                     {
