@@ -347,7 +347,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                             var property = preferencesProps.FirstOrDefault(x => x.Name.Equals(key, StringComparison.CurrentCultureIgnoreCase));
                             if (property != null)
                             {
-                                property.SetValue(preferences, localConstraints[key]);
+                                property.SetValue(preferences, Convert.ChangeType(localConstraints[key], property.PropertyType, CultureInfo.InvariantCulture));
                             }
                             else
                             {

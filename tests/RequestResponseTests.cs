@@ -86,12 +86,14 @@ namespace TeltaTro.MiPro.MIGGAClient.Tests
                     { "matchOnPlaceName", "true" },
                     { "matchOnPostCode2", "no" },
                     { "clientlocale", "en-GB" },
+                    { "cornerOffset", "12" },
                     { "outputCasing", "M" }
                 }
             }).Preferences;
 
             Assert.Equal(3, preferences.MaxReturnedCandidates);
             Assert.Equal(7, preferences.StreetOffset);
+            Assert.Equal(12, preferences.CornerOffset);
             Assert.Equal("Custom", preferences.MatchMode);
             Assert.False(preferences.ReturnAllCandidateInfo);
             Assert.True(preferences.ReturnFieldsDescriptor.ReturnAllCustomFields);
