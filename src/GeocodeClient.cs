@@ -70,10 +70,10 @@ namespace TeltaTro.MiPro.MIGGAClient
             }
         }
 
-        private static void GetRequests(IEnumerable<IGeocodeRequest> geocodeRequests, out GeocodeRequest getRequests, IGeocodeConstraints constraints)
+        private static void GetRequests(IEnumerable<IGeocodeRequest> geocodeRequests, out GeocodeRequest request, IGeocodeConstraints constraints)
         {
             var localAddresses = new List<Address>();
-            getRequests = null;
+            request = null;
             if (geocodeRequests != null && constraints != null)
             {
                 foreach (var geocodeRequest in geocodeRequests)
@@ -131,7 +131,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                         geocodetype = "ADDRESS";
                         break;
                 }
-                getRequests = new GeocodeRequest
+                request = new GeocodeRequest
                 {
                     Addresses = localAddresses,
                     Preferences = localpreferences,
@@ -228,13 +228,13 @@ namespace TeltaTro.MiPro.MIGGAClient
             {
                 try
                 {
-                    GeocodeRequest getRequests;
-                    GetRequests(geocodeRequests, out getRequests, constraints);
-                    if (getRequests == null)
+                    GeocodeRequest request;
+                    GetRequests(geocodeRequests, out request, constraints);
+                    if (request == null)
                         return null;
                     var requestUrlStr = serverInfo.ServerUri + RequestedUri;
                     GeocodeServiceResponses serviceResponse;
-                    if (!GetJsonResponse(requestUrlStr, serverInfo, getRequests, out serviceResponse)) return null;
+                    if (!GetJsonResponse(requestUrlStr, serverInfo, request, out serviceResponse)) return null;
                     if (serviceResponse != null)
                         GetResponses(serviceResponse, out responses);
 
