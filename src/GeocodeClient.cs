@@ -170,13 +170,12 @@ namespace TeltaTro.MiPro.MIGGAClient
                         PlaceName = res.Address.PlaceName,
                         Country = res.Address.Country,
                         SrsName = res.Geometry.Crs.Properties.Name,
-                        X = Convert.ToDouble(res.Geometry.Coordinates[0]),
-                        Y = Convert.ToDouble(res.Geometry.Coordinates[1]),
+                        X = res.Geometry.Coordinates[0],
+                        Y = res.Geometry.Coordinates[1],
                         InputKeyValue = inputKeycounter.ToString(CultureInfo.InvariantCulture)
                     };
 
-                    var geocodeResponseClass = typeof(LocalCandidate);
-                    foreach (var dataMemberAttributeName in GetDataMemberAttributesNames(geocodeResponseClass))
+                    foreach (var dataMemberAttributeName in GetDataMemberAttributesNames(typeof(LocalCandidate)))
                     {
                         var property = res.GetType().GetProperty(dataMemberAttributeName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                         var responsevalue = property.GetValue(res) != null ? property.GetValue(res).ToString() : string.Empty;
@@ -185,8 +184,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                             geocodeResponse.AdditionalFields.Add(dataMemberAttributeName, responsevalue);
                         }
                     }
-                    var localAddressClass = typeof(LocalAddress);
-                    foreach (var dataMemberAttributeName in GetDataMemberAttributesNames(localAddressClass))
+                    foreach (var dataMemberAttributeName in GetDataMemberAttributesNames(typeof(LocalAddress)))
                     {
                         var property = res.Address.GetType().GetProperty(dataMemberAttributeName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                         var responsevalue = property.GetValue(res.Address) != null ? property.GetValue(res.Address).ToString() : string.Empty;
@@ -298,8 +296,7 @@ namespace TeltaTro.MiPro.MIGGAClient
 
                 foreach (var key in localConstraints.Keys)
                 {
-                    var keyToLower = key.ToLower();
-                    switch (keyToLower)
+                    switch (key.ToLower())
                     {
                         case ("returnallcandidateinfo"):
                             string returnAllCandidateInfo;
@@ -391,7 +388,6 @@ namespace TeltaTro.MiPro.MIGGAClient
             var result = true;
             request = null;
             if (requestUrl == null || serverInfo == null) return false;
-            var hwnd = serverInfo.ActiveWindowHwnd;
             var requestUri = new Uri(requestUrl);
             var host = new Uri(requestUri.Scheme + "://" + requestUri.Authority);
             try
@@ -418,7 +414,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                     }
                 }
 
-                CredentialManager.DefaultCredentialManager.Authenticate(hwnd, new Uri(requestUrl),
+                CredentialManager.DefaultCredentialManager.Authenticate(serverInfo.ActiveWindowHwnd, new Uri(requestUrl),
                     serverInfo.ConnectTimeOut, serverInfo.SendTimeOut, true, null);
 
                 request = WebRequest.Create(requestUrl) as HttpWebRequest;
@@ -428,8 +424,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                 }
                 else
                 {
-                    var noCachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-                    request.CachePolicy = noCachePolicy;
+                    request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
                     request.Timeout = serverInfo.ReceiveTimeOut * 1000; //- this is receive time out
                     request.PreAuthenticate = true;
                     request.Credentials = CredentialManager.DefaultCredentialManager.Credentials;
@@ -471,7 +466,6 @@ namespace TeltaTro.MiPro.MIGGAClient
             request = null;
             if (requestUrl != null && jsonObj != null && serverInfo != null)
             {
-                var serializeType = jsonObj.GetType();
                 try
                 {
                     if (CreateWebRequest(requestUrl, serverInfo, out request) && request != null)
@@ -480,7 +474,7 @@ namespace TeltaTro.MiPro.MIGGAClient
                         request.Method = "Post";
                         var settings = new DataContractJsonSerializerSettings {UseSimpleDictionaryFormat = true};
 
-                        var jsonSerializer = new DataContractJsonSerializer(serializeType, settings);
+                        var jsonSerializer = new DataContractJsonSerializer(jsonObj.GetType(), settings);
                         using (var postStream = request.GetRequestStream())
                         {
                             jsonSerializer.WriteObject(postStream, jsonObj);
